@@ -12,10 +12,10 @@ public partial class AppEventHandler {
     public const string PackShopCarsId = "com.br.anime.girl.run.free.unlockallcars";
 
     // Pack Ryusei
-    private const string player3Id = "com.br.anime.girl.run.free.ryusei";
+    public const string player3Id = "com.br.anime.girl.run.free.ryusei";
 
     // Pack Nayoko
-    private const string player4Id = "com.br.anime.girl.run.free.nayoko";
+    public const string player4Id = "com.br.anime.girl.run.free.nayoko";
 
 
     //Pack Unlock All Old
