@@ -960,6 +960,7 @@ public partial class AppEventHandler : MonoBehaviour
                 if (GameData.LoadHighScore() >= AchievementPoints[i])
                     AlleTro.Bridge.UnlockAchievement(Achievements[i]); // Desbloquea logro disparado en GooglePlayClient
             }
+			InitAchievements();
 
 
 

@@ -1,14 +1,14 @@
 using UnityEngine;
 
-// The panel on screen and the menu's state; nothing is drawn
+// The panel on screen, the popup over it and the menu's state; nothing is drawn
 public class GUIController : MonoBehaviour
 {
-	public enum Panel { Ini, News, Reward, RateMe, Premium, Game, Pause, SaveMe, Consumibles }
+	public enum Panel { None, Ini, News, Reward, RateMe, Premium, Game, Pause, SaveMe, Consumibles }
 
 	public static GUIController instance;
 	public static GUIController Instance { get { return instance; } }
 
-	public Panel panel;
+	public Panel panel = Panel.Ini, popup;
 	public bool resuming, freeBoxReady, mailButton = true;
 	public int highScore;
 
@@ -18,9 +18,9 @@ public class GUIController : MonoBehaviour
 	}
 
 	public bool IsPanelIni() { return panel == Panel.Ini; }
-	public bool IsPanelNews() { return panel == Panel.News; }
-	public bool IsPanelReward() { return panel == Panel.Reward; }
-	public bool IsPanelRateMe() { return panel == Panel.RateMe; }
+	public bool IsPanelNews() { return popup == Panel.News; }
+	public bool IsPanelReward() { return popup == Panel.Reward; }
+	public bool IsPanelRateMe() { return popup == Panel.RateMe; }
 	public bool IsPanelPause() { return panel == Panel.Pause; }
 	public bool IsPanelSaveMe() { return panel == Panel.SaveMe; }
 	public bool IsPanelConsumibles() { return panel == Panel.Consumibles; }
