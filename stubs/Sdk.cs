@@ -34,7 +34,10 @@ public class LanguageSource : MonoBehaviour
 		{
 			terms = new Dictionary<string, string>();
 			foreach (string line in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Translations.tsv")))
-				terms[line.Split('\t')[0]] = line.Split('\t')[1];
+			{
+				string[] cells = line.Split('\t');
+				terms[cells[0]] = cells[1];
+			}
 		}
 		string text;
 		terms.TryGetValue(term, out text);

@@ -137,7 +137,10 @@ namespace UnityEngine
 					prefs = new Dictionary<string, string>();
 					if (File.Exists(file))
 						foreach (string line in File.ReadAllLines(file))
-							prefs[line.Substring(0, line.IndexOf('\t'))] = line.Substring(line.IndexOf('\t') + 1);
+						{
+							string[] pair = line.Split('\t', 2);
+							prefs[pair[0]] = pair[1];
+						}
 				}
 				return prefs;
 			}
