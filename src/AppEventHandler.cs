@@ -1152,9 +1152,9 @@ public partial class AppEventHandler : MonoBehaviour
 					pack.OnPackBought(true);
 					if (ShopCharacter.Instance != null) ShopCharacter.Instance.buying = false;
 				}
+				if (GUIController.Instance != null ) 
+					GUIController.Instance.ShowBanner();
 			}
-			if (GUIController.Instance != null ) 
-				GUIController.Instance.ShowBanner();
 		}
         foreach (Pack pack in Purchases.PurchasesManager.Instance.CoinPacks)
         {
@@ -1568,6 +1568,7 @@ public partial class AppEventHandler : MonoBehaviour
             SoundManager.Instance.ResumeAllSounds();
 
         
+		playerConnectionAttemps = GameData.LoadPlayerConnectionAttemps ();
 
 		if (GameData.LoadPlayerConnected() || playerConnectionAttemps < maxConnectionAttemps) { // no es la primera vez que jugamos o tenemos menos de 3 intentos (maxConnectionAttemps)
 
