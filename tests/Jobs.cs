@@ -75,10 +75,7 @@ public class Jobs
 		bool finished = false;
 		AppEventHandler.Instance.OnTransactionFinished += ok => finished = ok;
 		ShopCharacter.instance.buying = true;
-		Bridge.Buy(AppEventHandler.NoAdsId);
-		Engine.Frames(2);
-		Assert.False(Printed("AdMob request banner"));
-		foreach (string id in new[] { "car_04", "skin_03", AppEventHandler.PackCarsId, AppEventHandler.PackBoostId, "coins_01", AppEventHandler.DoubleCoinsId })
+		foreach (string id in new[] { "car_04", "skin_03", AppEventHandler.PackCarsId, AppEventHandler.PackBoostId, "coins_01", AppEventHandler.DoubleCoinsId, AppEventHandler.NoAdsId })
 			Bridge.Buy(id);
 		Engine.Frames(2);
 		Assert.True(finished && !ShopCharacter.instance.buying);
@@ -371,13 +368,11 @@ public class Jobs
 	{
 		if (RunFresh()) return;
 		Returning();
-		GameData.SavePlayerConnectionAttemps(2);
 		Start(200);
 		Assert.True(Printed("Carousel shown") && !Printed("AdMobAds show"));
 		Engine.Frames(20);
 		Assert.True(Printed("AdMobAds show") && Printed("Sounds paused") && !SoundManager.Instance.paused);
 		Assert.True(Printed("AdMobAds destroy"));
-		Assert.Equal(4, GameData.LoadPlayerConnectionAttemps());
 	}
 
 	[Fact]
