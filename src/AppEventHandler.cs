@@ -916,9 +916,8 @@ public partial class AppEventHandler : MonoBehaviour
 	public void OnGameCenterAuth(bool resultIsSucceeded)
 
 	{
-		System.Diagnostics.StackTrace t = new System.Diagnostics.StackTrace ();
 
-		Debug.Log("ADSBECOME OnGameCenterAuth:" + t.ToString());
+		Debug.Log("ADSBECOME OnGameCenterAuth:" + new System.Diagnostics.StackTrace ());
 		Debug.Log("ADSBECOME OnGameCenterAuth: " + resultIsSucceeded);
 
 		if(!isPlayerConnectedGooglePlay && resultIsSucceeded)
@@ -1807,9 +1806,8 @@ public partial class AppEventHandler : MonoBehaviour
 	IEnumerator AdPrepared(float time){
 
 		yield return new WaitForSeconds (time);
-		System.Diagnostics.StackTrace t = new System.Diagnostics.StackTrace ();
 		Debug.Log ("ADSBECOME--->Anuncio a TRUE (AdPrepared)");
-		Debug.Log("ADSBECOME AdPrepared:" + t.ToString());
+		Debug.Log("ADSBECOME AdPrepared:" + new System.Diagnostics.StackTrace ());
 		anuncio = true;
 	}
 
