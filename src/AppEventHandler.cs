@@ -737,7 +737,7 @@ public partial class AppEventHandler : MonoBehaviour
 		}
 
 
-		bool ok = isiOSorAndroid
+		if (isiOSorAndroid
 			&& PatternSystem.instance.GetLoadingComplete()
 			&& !GameData.LoadTutorial ()
 			&& GameAttribute.gameAttribute != null
@@ -745,9 +745,7 @@ public partial class AppEventHandler : MonoBehaviour
 			&& GUIController.Instance != null
 			&& GUIController.instance.IsPanelIni()
 			&& !GUIController.instance.IsPanelReward()
-			&& !GUIController.instance.IsPanelNews();
-
-            if (ok) 
+			&& !GUIController.instance.IsPanelNews())
 				{
 
 
